@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Cytenor.Esfa.Modelo.Entidades;
 using Newtonsoft.Json;
-using ModeloEntidades;
 using Cytenor.Esfa.Modelo.Entidades.DTO;
 using Newtonsoft.Json.Linq;
 using System.Device.Location;

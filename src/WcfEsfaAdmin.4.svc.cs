@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Cytenor.Esfa.Modelo.Entidades;
-using Cytenor.Esfa.Modelo.Utils;
 using System.ServiceModel.Web;
 using System.Runtime.CompilerServices;
 using Microsoft.CSharp.RuntimeBinder;

@@ -8,10 +8,6 @@ using System.ServiceModel.Web;
 using eSFAApi.Vertical;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Cytenor.Utils.Excepciones;
-using Cytenor.Utils;
-using Cytenor.Esfa.Logica;
-using Cytenor.Esfa.Licenciamiento.Logica;
 
 namespace eSFAApi
 {

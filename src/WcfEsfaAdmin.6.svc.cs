@@ -10,7 +10,6 @@ using Cytenor.Esfa.Modelo.Entidades.DTO;
 using Microsoft.SqlServer.Server;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Error = Cytenor.Esfa.Modelo.Entidades.Error;
 
 namespace eSFAApi
 {

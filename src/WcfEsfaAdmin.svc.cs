@@ -1,4 +1,3 @@
-using eSFAApi.Models;
 
 using System;
 using System.Web.Services;
@@ -13,9 +12,6 @@ using System.ServiceModel;
 using System.ServiceModel.Web;
 using System.ServiceModel.Activation;
 
-using Cytenor.Esfa.Modelo.Admin;
-using Cytenor.Esfa.Modelo.Colacion;
-using Cytenor.Esfa.Util;
 using System.Security.Principal;
 using System.IO.Compression;
 using System.ComponentModel;
