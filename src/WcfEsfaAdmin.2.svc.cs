@@ -37,11 +37,11 @@ namespace eSFAApi
                         "LEFT JOIN (SELECT DISTINCT family_id, family_dsc FROM t_item) ti1 ON tir.FAMILY_ID = ti1.family_id " +
                         "WHERE ti.SLP_CODE = @routeId AND CAST(ti.DOC_DATE as DATE) = CAST(@fecha AS DATE) " +
                         "GROUP BY tir.FAMILY_ID, ti1.family_dsc ";
-                    // SqlQuery is deferred: Any() and the foreach each run the query, both inside
-                    // the context's using block.
+                    // The query runs once, into a list: a second run would add the same
+                    // SqlParameter objects to another command, which SqlClient refuses.
                     var productsSales = modelo.Database.SqlQuery<TopProducto>(query,
                         new SqlParameter("@routeId", routeId ?? string.Empty),
-                        new SqlParameter("@fecha", fechaSql));
+                        new SqlParameter("@fecha", fechaSql)).ToList();
                     // An empty result is reported through the same failure path as an error.
                     if (productsSales == null || !productsSales.Any())
                     {

@@ -56,7 +56,25 @@ namespace eSFAApi
 
         public virtual string CrearNuevoCliente(NuevoClienteT content)
         {
-            return null;
+            using (var db = new eSFAEntities())
+            {
+                dynamic resp = new JObject();
+                try
+                {
+                    db.Database.ExecuteSqlCommand("insert into t_customer (customer_id, name, latitude, longitude) values ({0}, {1}, {2}, {3})",
+                        (object)content.customer_id ?? DBNull.Value, (object)content.name ?? DBNull.Value,
+                        (object)content.latitude ?? DBNull.Value, (object)content.longitude ?? DBNull.Value);
+
+                    resp.Exito = true;
+                    return JsonConvert.SerializeObject(resp);
+                }
+                catch (Exception e)
+                {
+                    resp.Exito = false;
+                    resp.Mensaje = e.Message;
+                    return JsonConvert.SerializeObject(resp);
+                }
+            }
         }
     }
 }
