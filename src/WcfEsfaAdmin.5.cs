@@ -25,7 +25,8 @@ namespace eSFAApi
                     string systemCompany = db.T_SYSTEM_COMPANY.First().SYSTEM_COMPANY_ID;
                     preMovil.VerificaLicencia(Key, systemCompany, resultado.User);
 
-                    var usuario = db.T_USER.FirstOrDefault(x => x.USER_ID.Equals(resultado.User) && x.PASSWORD.Equals(resultado.Pass) && x.USER_TYPE.Equals("?"));
+                    string pass = preMovil.Cifrar(resultado.Pass);
+                    var usuario = db.T_USER.FirstOrDefault(x => x.USER_ID.Equals(resultado.User) && x.PASSWORD.Equals(pass) && x.USER_TYPE.Equals("?"));
 
                     if (usuario == null)
                         return JsonConvert.SerializeObject(null);
