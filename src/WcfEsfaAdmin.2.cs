@@ -43,7 +43,7 @@ namespace eSFAApi
                         "ISNULL(tks.LONGITUDE, tkpi.longitude) LONGITUDE, tks.doc_total total_cash, tks.DOC_NUM, tks.SERIES, " +
                         "tks.SERIE_TYPE, tks.CANCELED, ISNULL(tks.DOC_DATE, tkpi.curr_date) doc_date " +
                         "FROM T_KEY_PERFORMANCE_INDICATORS tkpi " +
-                        " LEFT JOIN t_kpi_sales tks ON tkpi.customer_id = tks.CARD_CODE " +
+                        " LEFT JOIN t_kpi_sales tks ON tkpi.customer_id = tks.CARD_CODE AND tkpi.route_id = tks.SLP_CODE AND CAST(tks.DOC_DATE as DATE) = CAST(tkpi.curr_date as DATE) " +
                         "JOIN t_customer tc ON tkpi.customer_id = tc.customer_id " +
                         "WHERE tkpi.route_id = @idRuta " +
                         "AND CAST(tkpi.curr_date as DATE) = CAST(@fecha AS DATE) " +
@@ -65,9 +65,8 @@ namespace eSFAApi
                         ager.Longitude = i.longitude;
                         ager.Venta = i.total_cash;
                         ager.Canceled = i.canceled;
-                        // Uses a 12-hour clock with no AM/PM marker; visits without any date show
-                        // "sin datos".
-                        ager.DocDate = i.doc_date?.ToString("dd/MM/yy hh:mm") ?? "sin datos";
+                        // Uses a 24-hour clock; visits without any date show "sin datos".
+                        ager.DocDate = i.doc_date?.ToString("dd/MM/yy HH:mm") ?? "sin datos";
 
                         ager_arr.Add(ager);
 

@@ -40,10 +40,9 @@ namespace eSFAApi
 
                     T_KEY_PERFORMANCE_INDICATORS indicador = indicadores.LastOrDefault();
                     string diaActual = "0";
-                    // The planned-customer weekday comes from the server clock, not from the
-                    // requested date. Sunday maps to "0" and Saturday to "6", as strings, because
-                    // DAY_ is compared with Equals.
-                    switch (DateTime.Now.DayOfWeek)
+                    // The planned-customer weekday comes from the requested date. Sunday maps to
+                    // "0" and Saturday to "6", as strings, because DAY_ is compared with Equals.
+                    switch (dtFecha.DayOfWeek)
                     {
                         case DayOfWeek.Sunday: diaActual = "0"; break;
                         case DayOfWeek.Monday: diaActual = "1"; break;

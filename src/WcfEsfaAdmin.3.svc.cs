@@ -39,10 +39,9 @@ namespace eSFAApi
                     IEnumerable<T_SALE_GOAL_X_SKU_PARAM> parametros = context.Database.SqlQuery<T_SALE_GOAL_X_SKU_PARAM>(query, split[0], split[1]);
                     query = "select * from T_SALE_GOAL_SKU where [year] = {0} AND [MONTH] = {1}";
                     IEnumerable<T_SALE_GOAL_SKU> grupoProductos = context.Database.SqlQuery<T_SALE_GOAL_SKU>(query, split[0], split[1]);
-                    // The inner join keeps only SKUs that have both a goal row for the route and
-                    // at least one sale line that month. A SKU with a goal and no sales is left
-                    // out, so its goal is missing from every total below.
-                    query = "SELECT tsg.RUTA, tsg.FAMILIA, tsg.SKU, tsg.SKUD DESCRIPCION, tsg.VENTA, tsg.OBJETIVO FROM " + "(SELECT * FROM T_SALE_GOAL_X_SKU tsg WHERE tsg.ruta = {0} AND tsg.[year] = {1} AND tsg.[MONTH] = {2}) tsg JOIN " + "(select ti.ITEM_CODE, SUM(ti.LINE_TOTAL) VENTA from t_kpi_sales_row ti JOIN t_kpi_sales tks ON ti.DOC_ENTRY = tks.DOC_ENTRY " + "where tks.slp_code = {0} and YEAR(tks.doc_date) = {1} AND MONTH(tks.doc_date) = {2} " + "group by ti.ITEM_CODE) tks ON tsg.SKU = tks.ITEM_CODE";
+                    // The left join keeps every SKU with a goal row for the route, with or without
+                    // a sale line that month, so each goal counts in the totals below.
+                    query = "SELECT tsg.RUTA, tsg.FAMILIA, tsg.SKU, tsg.SKUD DESCRIPCION, tsg.VENTA, tsg.OBJETIVO FROM " + "(SELECT * FROM T_SALE_GOAL_X_SKU tsg WHERE tsg.ruta = {0} AND tsg.[year] = {1} AND tsg.[MONTH] = {2}) tsg LEFT JOIN " + "(select ti.ITEM_CODE, SUM(ti.LINE_TOTAL) VENTA from t_kpi_sales_row ti JOIN t_kpi_sales tks ON ti.DOC_ENTRY = tks.DOC_ENTRY " + "where tks.slp_code = {0} and YEAR(tks.doc_date) = {1} AND MONTH(tks.doc_date) = {2} " + "group by ti.ITEM_CODE) tks ON tsg.SKU = tks.ITEM_CODE";
                     
                     IEnumerable<SaleGoalSku> dist = context.Database.SqlQuery<SaleGoalSku>(query, routeId, split[0], split[1]);
                     // SqlQuery is deferred, so each Any() and each later enumeration of dist,
@@ -87,8 +86,7 @@ namespace eSFAApi
                         saleGoalSku.PROYECCION = (diasEfectivos != 0 && diasProgramados != 0) ? saleGoalSku.AVANCE / ((decimal)diasEfectivos / diasProgramados) : 0M;
                         return saleGoalSku;
                     }).ToArray();
-                    // Family totals sum only the joined rows, so SKUs with no sales add nothing to
-                    // OBJETIVO.
+                    // Family totals sum every goal row of the family, SKUs with no sales included.
                     SaleGoalSku[] dataCategorias = dist.GroupBy(x => x.FAMILIA).Select(x => new SaleGoalSku
                     {
                         FAMILIA = x.Key,

@@ -23,14 +23,14 @@ namespace eSFAApi
                 System.Device.Location.GeoCoordinate ixdenexCoordanate = new System.Device.Location.GeoCoordinate(14.560000, -90.550000);
                 using (var context = new eSFAEntities())
                 {
-                    // The compact date is passed as parameter {0}. Both sides are cast to DATE, so
-                    // rows match on the calendar day and the time of day is ignored.
-                    var indicators = context.Database.SqlQuery<T_KEY_PERFORMANCE_INDICATORS>("select * from t_key_performance_indicators tkpi where "
-                        + "CAST(tkpi.curr_date as DATE) = CAST({0} AS DATE)", fechas[0] + fechas[1].PadLeft(2, '0') + fechas[2].PadLeft(2, '0')).ToList();
-                    var sales = context.Database.SqlQuery<t_kpi_sales>("select * from t_kpi_sales tkpi where "
-                        + "CAST(tkpi.doc_date as DATE) = CAST({0} AS DATE)", fechas[0] + fechas[1].PadLeft(2, '0') + fechas[2].PadLeft(2, '0')).ToList();
-                    var logs = context.Database.SqlQuery<t_kpi_log>("select * from t_kpi_log tkpi where event_type <> 'NO_SALE' and "
-                        + "CAST(tkpi.curr_date as DATE) = CAST({0} AS DATE)", fechas[0] + fechas[1].PadLeft(2, '0') + fechas[2].PadLeft(2, '0')).ToList();
+                    // The compact date is passed as parameter {0} and the route as {1}. Both sides
+                    // are cast to DATE, so rows match on the calendar day and the time of day is ignored.
+                    var indicators = context.Database.SqlQuery<T_KEY_PERFORMANCE_INDICATORS>("select * from t_key_performance_indicators tkpi where tkpi.route_id = {1} and "
+                        + "CAST(tkpi.curr_date as DATE) = CAST({0} AS DATE)", fechas[0] + fechas[1].PadLeft(2, '0') + fechas[2].PadLeft(2, '0'), routeId ?? string.Empty).ToList();
+                    var sales = context.Database.SqlQuery<t_kpi_sales>("select * from t_kpi_sales tkpi where tkpi.slp_code = {1} and "
+                        + "CAST(tkpi.doc_date as DATE) = CAST({0} AS DATE)", fechas[0] + fechas[1].PadLeft(2, '0') + fechas[2].PadLeft(2, '0'), routeId ?? string.Empty).ToList();
+                    var logs = context.Database.SqlQuery<t_kpi_log>("select * from t_kpi_log tkpi where event_type <> 'NO_SALE' and tkpi.route_id = {1} and "
+                        + "CAST(tkpi.curr_date as DATE) = CAST({0} AS DATE)", fechas[0] + fechas[1].PadLeft(2, '0') + fechas[2].PadLeft(2, '0'), routeId ?? string.Empty).ToList();
 
                     // FirstOrDefault returns null when there is no matching row or value, and the
                     // field becomes "sin datos".

@@ -34,13 +34,13 @@ namespace eSFAApi
                     // description makes the query fail and the error is returned.
                     var consulta = "select tnsr.REASON_ID, tnsr.DESCRIPTION, COUNT(*) COUNT FROM t_kpi_log tkl " +
                                    "JOIN T_NON_SALE_REASON tnsr ON CAST(tkl.DESCRIPTION AS DECIMAL) = tnsr.REASON_ID " +
-                                   "where tkl.event_type = 'NO_SALE' and " +
+                                   "where tkl.event_type = 'NO_SALE' and tkl.route_id = {1} and " +
                                    "CAST(tkl.curr_date as DATE) = CAST({0} AS DATE) " +
                                    "GROUP BY tnsr.REASON_ID, tnsr.DESCRIPTION ";
 
-                    // The date goes in as a parameter, not as concatenated text. The result is
+                    // The date and route go in as parameters, not as concatenated text. The result is
                     // lazy: Any, the loop and each Sum run the query again.
-                    var listaRazones = bd.Database.SqlQuery<Reason>(consulta, fechaFormato);
+                    var listaRazones = bd.Database.SqlQuery<Reason>(consulta, fechaFormato, routeId ?? string.Empty);
 
                     if (listaRazones == null || !listaRazones.Any())
                     {

@@ -88,7 +88,7 @@ namespace eSFAApi
                     string sql = "SELECT ISNULL(tcxr.CUSTOMER_ID, tk.customer_id) CUSTOMER_ID, ISNULL(tc.name, tk.card_name) name, ISNULL(tk.latitude, tc.latitude) LATITUDE, ISNULL(tk.longitude, tc.longitude) LONGITUDE, tk.total_cash, tk.DOC_NUM, tk.SERIES, tk.SERIE_TYPE, tk.CANCELED, tk.doc_date, CASE WHEN tcxr.CUSTOMER_ID IS NULL THEN 'Y' ELSE 'N' END fuera " +
                                 $"FROM(SELECT * FROM T_CUSTOMERS_X_T_ROUTE WHERE ROUTE_ID = @idRuta AND DAY_ = {diaSemana} and WEEK_ = {semana}) tcxr " +
                                 "JOIN t_customer tc ON tcxr.customer_id = tc.customer_id " +
-                                "FULL outer join (SELECT tkpi.customer_id, ISNULL(tks.LATITUDE, tkpi.latitude) LATITUDE, ISNULL(tks.LONGITUDE, tkpi.longitude) LONGITUDE, tks.doc_total total_cash, tks.DOC_NUM, tks.SERIES, tks.SERIE_TYPE, tks.CANCELED, ISNULL(tks.DOC_DATE, tkpi.curr_date) doc_date, tks.card_name FROM T_KEY_PERFORMANCE_INDICATORS tkpi LEFT JOIN t_kpi_sales tks ON tkpi.customer_id = tks.CARD_CODE " +
+                                "FULL outer join (SELECT tkpi.customer_id, ISNULL(tks.LATITUDE, tkpi.latitude) LATITUDE, ISNULL(tks.LONGITUDE, tkpi.longitude) LONGITUDE, tks.doc_total total_cash, tks.DOC_NUM, tks.SERIES, tks.SERIE_TYPE, tks.CANCELED, ISNULL(tks.DOC_DATE, tkpi.curr_date) doc_date, tks.card_name FROM T_KEY_PERFORMANCE_INDICATORS tkpi LEFT JOIN t_kpi_sales tks ON tkpi.customer_id = tks.CARD_CODE AND tkpi.route_id = tks.SLP_CODE AND CAST(tks.DOC_DATE as DATE) = CAST(tkpi.curr_date as DATE) " +
                                     "WHERE tkpi.route_id = @idRuta " +
                                     "AND CAST(tkpi.curr_date as DATE) = CAST(@fecha AS DATE)) tk " +
                                 "ON tcxr.CUSTOMER_ID = tk.customer_id ";
@@ -114,9 +114,8 @@ namespace eSFAApi
                         jsonObject.Longitude = item.longitude;
                         jsonObject.Venta = item.total_cash;
                         jsonObject.Canceled = item.canceled;
-                        // "hh" is the 12-hour clock with no AM/PM marker. A missing date becomes
-                        // an empty string.
-                        jsonObject.DocDate = item.doc_date?.ToString("dd/MM/yy hh:mm") ?? string.Empty;
+                        // "HH" is the 24-hour clock. A missing date becomes an empty string.
+                        jsonObject.DocDate = item.doc_date?.ToString("dd/MM/yy HH:mm") ?? string.Empty;
                         jsonObject.Fuera = item.fuera;
                         json.Add(jsonObject);
                     }

@@ -23,12 +23,16 @@ namespace eSFAApi.Tests
         private static string Plan(string cliente, object dia) =>
             $"INSERT INTO T_CUSTOMERS_X_T_ROUTE (ROUTE_ID, CUSTOMER_ID, DAY_, WEEK_) VALUES ('R1', '{cliente}', '{dia}', '1');\n";
 
+        // C1's sales on another day and on another route belong to no visit of R1 that day.
+        private static readonly string OtrasVentasDeC1 =
+            Venta("8_3_13", "I", "R1", "C1", "2024-03-04 09:10:00", "99") + Venta("9_3_14", "I", "R2", "C1", "2024-03-05 10:10:00", "98");
+
         [Fact]
         public void ObtenerEjecucionRuta_ListsTheDaysVisitsWithTheirSales()
         {
             Db.Reset(Db.Clientes + Kpi("R1", "C1", "2024-03-05 09:00:00") + Kpi("R1", "C2", "2024-03-05 08:00:00") +
                      Kpi("R1", "C3", "2024-03-06 08:00:00") + Kpi("R2", "C3", "2024-03-05 08:00:00") +
-                     Venta("7_3_12", "I", "R1", "C1", "2024-03-05 09:10:00", "150.25"));
+                     Venta("7_3_12", "I", "R1", "C1", "2024-03-05 09:10:00", "150.25") + OtrasVentasDeC1);
 
             JArray visitas = JArray.Parse(new WcfEsfaAdmin().ObtenerEjecucionRuta("R1", Fecha));
 
@@ -48,7 +52,7 @@ namespace eSFAApi.Tests
         public void Ixdenex_ObtenerEjecucionRuta_SetsThePlanAgainstTheVisits()
         {
             Db.Reset(Db.Clientes + Plan("C1", 2) + Plan("C3", 2) + Plan("C2", 3) + Kpi("R1", "C1", "2024-03-05 09:00:00") +
-                     Kpi("R1", "C2", "2024-03-05 08:00:00") + Venta("7_3_12", "I", "R1", "C1", "2024-03-05 09:10:00", "150.25"));
+                     Kpi("R1", "C2", "2024-03-05 08:00:00") + Venta("7_3_12", "I", "R1", "C1", "2024-03-05 09:10:00", "150.25") + OtrasVentasDeC1);
 
             JArray puntos = JArray.Parse(new WcfIxdenex().ObtenerEjecucionRuta("R1", Fecha));
             JToken Punto(string cliente) => puntos.Single(x => (string)x["CustomerId"] == cliente);
@@ -69,19 +73,23 @@ namespace eSFAApi.Tests
         [Fact]
         public void ObtenerCoberturaYEfectividad_WorksOutVisitsAndTheEstimatedEnd()
         {
+            // A day whose weekday is not today's: the plan is the one of the requested day.
             int hoy = (int)DateTime.Now.DayOfWeek;
-            Db.Reset(Plan("C1", hoy) + Plan("C2", hoy) + Plan("C3", hoy) + Plan("C4", hoy) + Plan("C5", (hoy + 1) % 7) +
-                     Kpi("R1", "C1", "2024-03-05 09:00:00", "0.25") + Kpi("R1", "C2", "2024-03-05 10:00:00", "0.5") +
-                     Kpi("R1", "C3", "2024-03-05 09:30:00", "0.4") + Kpi("R2", "C3", "2024-03-05 12:00:00", "0.9"));
+            DateTime dia = new DateTime(2024, 3, 3).AddDays((hoy + 1) % 7);
+            string d = dia.ToString("yyyy-MM-dd ");
+            int sem = (int)dia.DayOfWeek;
+            Db.Reset(Plan("C1", sem) + Plan("C2", sem) + Plan("C3", sem) + Plan("C4", sem) + Plan("C5", hoy) +
+                     Kpi("R1", "C1", d + "09:00:00", "0.25") + Kpi("R1", "C2", d + "10:00:00", "0.5") +
+                     Kpi("R1", "C3", d + "09:30:00", "0.4") + Kpi("R2", "C3", d + "12:00:00", "0.9"));
 
-            JObject ce = JObject.Parse(new WcfEsfaAdmin().ObtenerCoberturaYEfectividad("R1", Fecha));
+            JObject ce = JObject.Parse(new WcfEsfaAdmin().ObtenerCoberturaYEfectividad("R1", dia.ToString("yyyy-M-d")));
 
             Assert.True((bool)ce["Exito"]);
             Assert.Equal(4, (int)ce["ClientesXRuta"]);
             Assert.Equal(2, (int)ce["VisitasRealizadas"]);
             Assert.Equal(0.5m, (decimal)ce["Coverage"]);
             Assert.Equal(30.0, (double)ce["TiempoXVisita"]);
-            Assert.Equal(new DateTime(2024, 3, 5, 11, 0, 0), (DateTime)ce["HoraEstimada"]);
+            Assert.Equal(dia.AddHours(11), (DateTime)ce["HoraEstimada"]);
         }
 
         [Fact]
@@ -124,7 +132,7 @@ namespace eSFAApi.Tests
         private const string Metas =
             "INSERT INTO T_SALE_GOAL_SKU ([year], [MONTH], TYPE, SKU) VALUES (2024, 3, 'TOP', 'A1'), (2024, 3, 'INNOVACION', 'P1');\n" +
             "INSERT INTO T_SALE_GOAL_X_SKU (RUTA, [year], [MONTH], SKU, SKUD, FAMILIA, VENTA, OBJETIVO) VALUES " +
-            "('R1', 2024, 3, 'A1', 'Agua', 'Bebidas', 150, 300), ('R1', 2024, 3, 'P1', 'Pan', 'Panaderia', 30, 60), ('R1', 2024, 3, 'A2', 'Jugo', 'Bebidas', 10, 100);\n";
+            "('R1', 2024, 3, 'A1', 'Agua', 'Bebidas', 150, 300), ('R1', 2024, 3, 'P1', 'Pan', 'Panaderia', 30, 60), ('R1', 2024, 3, 'A2', 'Jugo', 'Bebidas', 0, 140);\n";
 
         private static readonly string VentasDelMes =
             Venta("M1", "I", "R1", "C1", "2024-03-01 09:00:00", "20") + Linea("M1", 0, "A1", "F1", "12") + Linea("M1", 1, "P1", "F2", "8");
@@ -139,13 +147,13 @@ namespace eSFAApi.Tests
 
             Assert.True((bool)vxo["Exito"]);
             Assert.Equal(new[] { "10", "20", "1" }, new[] { "DiasEfectivos", "DiasProgramados", "FactorTA" }.Select(x => (string)vxo[x]));
-            // A2 has a goal and no sale line this month, so the join leaves it out of every figure.
-            Assert.Equal(new[] { 180m, 360m, 0.5m, 1m }, new[] { "Venta", "Objetivo", "Avance", "Proyeccion" }.Select(x => (decimal)vxo[x]));
+            // A2 has a goal and no sale line this month; its goal still counts.
+            Assert.Equal(new[] { 180m, 500m, 0.36m, 0.72m }, new[] { "Venta", "Objetivo", "Avance", "Proyeccion" }.Select(x => (decimal)vxo[x]));
             JToken top = vxo["Top"].Single(), innovacion = vxo["Innovacion"].Single();
             Assert.Equal(("A1", "Agua", "150.00", "300.00", "0.50", 1m),
                          ((string)top["Sku"], (string)top["Descripcion"], (string)top["Venta"], (string)top["Objetivo"], (string)top["Avance"], (decimal)top["Proyeccion"]));
             Assert.Equal(("P1", "30.00", "60.00"), ((string)innovacion["Sku"], (string)innovacion["Venta"], (string)innovacion["Objetivo"]));
-            Assert.Equal(new[] { ("Bebidas", "150.00", "300.00"), ("Panaderia", "30.00", "60.00") },
+            Assert.Equal(new[] { ("Bebidas", "150.00", "440.00"), ("Panaderia", "30.00", "60.00") },
                          vxo["Familia"].Select(x => ((string)x["Familia"], (string)x["Venta"], (string)x["Objetivo"])).OrderBy(x => x.Item1));
         }
 
@@ -156,8 +164,10 @@ namespace eSFAApi.Tests
                      Kpi("R1", "C3", "2024-03-05 11:00:00", duration: "3.5") + Kpi("R1", "C3", "2024-03-06 11:00:00", duration: "0.1") +
                      Venta("V1", "I", "R1", "C1", "2024-03-05 09:10:00", "15", "14.5601", "-90.5501") +
                      Venta("V2", "I", "R1", "C2", "2024-03-05 10:10:00", "200", "14.6", "-90.6") +
-                     "INSERT INTO t_kpi_log (CURR_DATE, EVENT_TYPE, DESCRIPTION) VALUES ('2024-03-05 07:00:00', 'BEGIN_DAY', ''), " +
-                     "('2024-03-05 18:00:00', 'END_DAY', ''), ('2024-03-05 06:00:00', 'NO_SALE', '1');");
+                     // Another route's visit, sale and marks the same day.
+                     Kpi("R2", "C4", "2024-03-05 12:00:00", duration: "0.2") + Venta("V3", "I", "R2", "C4", "2024-03-05 08:10:00", "5") +
+                     "INSERT INTO t_kpi_log (CURR_DATE, EVENT_TYPE, DESCRIPTION, ROUTE_ID) VALUES ('2024-03-05 06:30:00', 'BEGIN_DAY', '', 'R2'), " +
+                     "('2024-03-05 07:00:00', 'BEGIN_DAY', '', 'R1'), ('2024-03-05 18:00:00', 'END_DAY', '', 'R1'), ('2024-03-05 06:00:00', 'NO_SALE', '1', 'R1');");
 
             JObject ed1 = JObject.Parse(new WcfEsfaAdmin().ObtenerEjecucionDia1("R1", Fecha));
 
@@ -196,8 +206,9 @@ namespace eSFAApi.Tests
         public void ObtenerRazonesDeNoVenta_CountsTheReasonsWithTheirShare()
         {
             Db.Reset("INSERT INTO T_NON_SALE_REASON (REASON_ID, DESCRIPTION) VALUES (1, 'Cerrado'), (2, 'Sin dinero'), (3, 'Otro');\n" +
-                     "INSERT INTO t_kpi_log (CURR_DATE, EVENT_TYPE, DESCRIPTION) VALUES ('2024-03-05 09:00:00', 'NO_SALE', '1'), ('2024-03-05 10:00:00', 'NO_SALE', '1'), " +
-                     "('2024-03-05 11:00:00', 'NO_SALE', '2'), ('2024-03-05 12:00:00', 'NO_SALE', '1'), ('2024-03-04 12:00:00', 'NO_SALE', '3'), ('2024-03-05 07:00:00', 'BEGIN_DAY', 'x');");
+                     "INSERT INTO t_kpi_log (CURR_DATE, EVENT_TYPE, DESCRIPTION, ROUTE_ID) VALUES ('2024-03-05 09:00:00', 'NO_SALE', '1', 'R1'), ('2024-03-05 10:00:00', 'NO_SALE', '1', 'R1'), " +
+                     "('2024-03-05 11:00:00', 'NO_SALE', '2', 'R1'), ('2024-03-05 12:00:00', 'NO_SALE', '1', 'R1'), ('2024-03-04 12:00:00', 'NO_SALE', '3', 'R1'), " +
+                     "('2024-03-05 07:00:00', 'BEGIN_DAY', 'x', 'R1'), ('2024-03-05 13:00:00', 'NO_SALE', '3', 'R2'), ('2024-03-05 14:00:00', 'NO_SALE', '1', 'R2');");
 
             JArray razones = (JArray)JObject.Parse(new WcfEsfaAdmin().ObtenerRazonesDeNoVenta("R1", Fecha))["RazonesDeNoVenta"];
 
