@@ -46,7 +46,7 @@ namespace eSFAApi
                         $"(SELECT top {ConfigurationManager.AppSettings["productostop"]} tir.ITEM_CODE, SUM(tir.LINE_TOTAL) LINE_TOTAL " +
                         "FROM t_kpi_sales ti JOIN t_kpi_sales_row tir ON ti.DOC_ENTRY = tir.DOC_ENTRY " +
                         "WHERE ti.SLP_CODE = @p0 AND ti.DOC_TYPE = 'I' AND CAST(ti.DOC_DATE as DATE) = CAST(@p1 AS DATE) " +
-                        "GROUP BY tir.ITEM_CODE) ti JOIN T_ITEM ti1 ON ti.ITEM_CODE = ti1.item_id ";
+                        "GROUP BY tir.ITEM_CODE ORDER BY SUM(tir.LINE_TOTAL) DESC) ti JOIN T_ITEM ti1 ON ti.ITEM_CODE = ti1.item_id ";
                     // SqlQuery is deferred; the query runs only when the loop below enumerates it,
                     // so it never runs if no indicator row is found.
                     var consultaFacturas = context.Database.SqlQuery<TopProducto>(sql, routeId ?? string.Empty, fechaConsulta);
@@ -55,7 +55,7 @@ namespace eSFAApi
                         $"(SELECT top {ConfigurationManager.AppSettings["productostop"]} tir.ITEM_CODE, SUM(tir.LINE_TOTAL) LINE_TOTAL " +
                         "FROM t_kpi_sales ti JOIN t_kpi_sales_row tir ON ti.DOC_ENTRY = tir.DOC_ENTRY " +
                         "WHERE ti.SLP_CODE = @p0 AND ti.DOC_TYPE = 'O' AND CAST(ti.DOC_DATE as DATE) = CAST(@p1 AS DATE) " +
-                        "GROUP BY tir.ITEM_CODE) ti JOIN T_ITEM ti1 ON ti.ITEM_CODE = ti1.item_id ";
+                        "GROUP BY tir.ITEM_CODE ORDER BY SUM(tir.LINE_TOTAL) DESC) ti JOIN T_ITEM ti1 ON ti.ITEM_CODE = ti1.item_id ";
                     var consultaPedidos = context.Database.SqlQuery<TopProducto>(sql, routeId ?? string.Empty, fechaConsulta);
 
                     if (dic == null)

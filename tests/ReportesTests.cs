@@ -99,7 +99,7 @@ namespace eSFAApi.Tests
                      "INSERT INTO T_KEY_PERFORMANCE_INDICATORS (route_id, curr_date, total_invoices, total_sale_orders, total_cash, total_checks, total_deposits, drop_size_invoices, drop_size_sale_orders) " +
                      "VALUES ('R1', '2024-03-05 11:00:00', 300, 120, 250, 30, 20, 150, 60);\n" +
                      Venta("F1", "I", "R1", "C1", "2024-03-05 09:00:00", "175") + Linea("F1", 0, "A1", "F1", "100") + Linea("F1", 1, "A2", "F1", "50") +
-                     Linea("F1", 2, "P1", "F2", "25") + Venta("O1", "O", "R1", "C2", "2024-03-05 09:30:00", "40") + Linea("O1", 0, "P1", "F2", "40") +
+                     Linea("F1", 2, "P1", "F2", "125") + Venta("O1", "O", "R1", "C2", "2024-03-05 09:30:00", "40") + Linea("O1", 0, "P1", "F2", "40") +
                      Venta("O2", "O", "R1", "C2", "2024-03-04 09:30:00", "40") + Linea("O2", 0, "A1", "F1", "40"));
 
             JObject it = JObject.Parse(new WcfEsfaAdmin().ObtenerIntegrarTabular("R1", Fecha));
@@ -107,10 +107,9 @@ namespace eSFAApi.Tests
             Assert.True((bool)it["Exito"]);
             Assert.Equal(new[] { 300m, 120m, 250m, 30m, 20m, 150m, 60m },
                          new[] { "TotalInvoices", "TotalSaleOrders", "TotalCash", "TotalChecks", "TotalDeposits", "DropSizeInvoices", "DropSizeSaleOrders" }.Select(x => (decimal)it[x]));
-            // productostop is 2 in the tests' config: two of the three invoiced products, each with its own sum.
-            var facturado = new[] { ("A1", 100m), ("A2", 50m), ("P1", 25m) };
-            Assert.Equal(2, ((JArray)it["ArticulosVentasFacturas"]).Count);
-            Assert.All(it["ArticulosVentasFacturas"], x => Assert.Contains(((string)x["IdProducto"], (decimal)x["SumaVentas"]), facturado));
+            // productostop is 2 in the tests' config: the two invoiced products with the highest sums.
+            Assert.Equal(new[] { ("A1", 100m), ("P1", 125m) },
+                         it["ArticulosVentasFacturas"].Select(x => ((string)x["IdProducto"], (decimal)x["SumaVentas"])).OrderBy(x => x.Item1));
             JToken pedido = ((JArray)it["ArticulosVentasPedidos"]).Single();
             Assert.Equal("P1", (string)pedido["IdProducto"]);
             Assert.Equal(40m, (decimal)pedido["SumaVentas"]);
