@@ -20,7 +20,7 @@ namespace eSFAApi
                 // a month of "3" and a day of "7" become "03" and "07". With fewer than three
                 // parts an exception is thrown and the catch block reports it.
                 string[] fechas = fecha.Split('-');
-                System.Device.Location.GeoCoordinate ixdenexCoordanate = new System.Device.Location.GeoCoordinate(14.560000, -90.550000);
+                System.Device.Location.GeoCoordinate ixdenexCoordinate = new System.Device.Location.GeoCoordinate(14.560000, -90.550000);
                 using (var context = new eSFAEntities())
                 {
                     // The compact date is passed as parameter {0} and the route as {1}. Both sides
@@ -54,7 +54,7 @@ namespace eSFAApi
                     // GetDistanceTo returns metres, so 1000 means within one kilometre.
                     json.Pedidos1Km = sales.Select(x =>
                         new System.Device.Location.GeoCoordinate(Convert.ToDouble(x.LATITUDE),
-                        Convert.ToDouble(x.LONGITUDE))).Where(x => x.GetDistanceTo(ixdenexCoordanate) < 1000).Count().ToString();
+                        Convert.ToDouble(x.LONGITUDE))).Where(x => x.GetDistanceTo(ixdenexCoordinate) < 1000).Count().ToString();
                     json.Exito = true;
 
                     return JsonConvert.SerializeObject(json, Formatting.None);

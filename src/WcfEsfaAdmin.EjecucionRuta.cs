@@ -52,26 +52,26 @@ namespace eSFAApi
                     var ejecucion = bd.Database.SqlQuery<KpiGeoposition>(strSql,
                         new SqlParameter("@idRuta", idRuta ?? string.Empty),
                         new SqlParameter("@fecha", f[0] + f[1].PadLeft(2, '0') + f[2].PadLeft(2, '0')));
-                    JArray ager_arr = new JArray();
+                    JArray visitas = new JArray();
                     foreach (var i in ejecucion)
                     {
-                        dynamic ager = new JObject();
-                        ager.CustomerId = i.customer_id;
-                        ager.Name = i.name;
-                        ager.DocNum = i.doc_num?.ToString("####");
-                        ager.Series = i.series;
-                        ager.SerieType = i.serie_type;
-                        ager.Latitud = i.latitude;
-                        ager.Longitude = i.longitude;
-                        ager.Venta = i.total_cash;
-                        ager.Canceled = i.canceled;
+                        dynamic visita = new JObject();
+                        visita.CustomerId = i.customer_id;
+                        visita.Name = i.name;
+                        visita.DocNum = i.doc_num?.ToString("####");
+                        visita.Series = i.series;
+                        visita.SerieType = i.serie_type;
+                        visita.Latitud = i.latitude;
+                        visita.Longitude = i.longitude;
+                        visita.Venta = i.total_cash;
+                        visita.Canceled = i.canceled;
                         // Uses a 24-hour clock; visits without any date show "sin datos".
-                        ager.DocDate = i.doc_date?.ToString("dd/MM/yy HH:mm") ?? "sin datos";
+                        visita.DocDate = i.doc_date?.ToString("dd/MM/yy HH:mm") ?? "sin datos";
 
-                        ager_arr.Add(ager);
+                        visitas.Add(visita);
 
                     }
-                    return JsonConvert.SerializeObject(ager_arr);
+                    return JsonConvert.SerializeObject(visitas);
                 }
 
 

@@ -36,7 +36,7 @@ namespace eSFAApi
                 {
                     // Matches on the calendar day only, so several rows for one day are possible;
                     // the latest by curr_date wins.
-                    var dic = context.T_KEY_PERFORMANCE_INDICATORS.Where(x => DbFunctions.TruncateTime(x.curr_date) == DbFunctions.TruncateTime(date) && x.route_id.Equals(routeId)).OrderByDescending(x=>x.curr_date).FirstOrDefault();
+                    var indicador = context.T_KEY_PERFORMANCE_INDICATORS.Where(x => DbFunctions.TruncateTime(x.curr_date) == DbFunctions.TruncateTime(date) && x.route_id.Equals(routeId)).OrderByDescending(x=>x.curr_date).FirstOrDefault();
                     // Zero-pads month and day, so "2024-3-5" becomes "20240305", a form the CAST
                     // to DATE in the query accepts.
                     var fechaConsulta = dates[0] + dates[1].PadLeft(2, '0') + dates[2].PadLeft(2, '0');
@@ -58,7 +58,7 @@ namespace eSFAApi
                         "GROUP BY tir.ITEM_CODE ORDER BY SUM(tir.LINE_TOTAL) DESC) ti JOIN T_ITEM ti1 ON ti.ITEM_CODE = ti1.item_id ";
                     var consultaPedidos = context.Database.SqlQuery<TopProducto>(sql, routeId ?? string.Empty, fechaConsulta);
 
-                    if (dic == null)
+                    if (indicador == null)
                     {
                         // Missing indicators fail the whole call, even when invoice or order rows
                         // exist.
@@ -82,13 +82,13 @@ namespace eSFAApi
                         articulosVentasPedidos.Add(articulo);
                     }
 
-                    objectReturn.DropSizeInvoices = dic.drop_size_invoices;
-                    objectReturn.DropSizeSaleOrders = dic.drop_size_sale_orders;
-                    objectReturn.TotalInvoices = dic.total_invoices;
-                    objectReturn.TotalSaleOrders = dic.total_sale_orders;
-                    objectReturn.TotalCash = dic.total_cash;
-                    objectReturn.TotalChecks = dic.total_checks;
-                    objectReturn.TotalDeposits = dic.total_deposits;
+                    objectReturn.DropSizeInvoices = indicador.drop_size_invoices;
+                    objectReturn.DropSizeSaleOrders = indicador.drop_size_sale_orders;
+                    objectReturn.TotalInvoices = indicador.total_invoices;
+                    objectReturn.TotalSaleOrders = indicador.total_sale_orders;
+                    objectReturn.TotalCash = indicador.total_cash;
+                    objectReturn.TotalChecks = indicador.total_checks;
+                    objectReturn.TotalDeposits = indicador.total_deposits;
                     objectReturn.ArticulosVentasFacturas = articulosVentasFacturas;
                     objectReturn.ArticulosVentasPedidos = articulosVentasPedidos;
                     objectReturn.Exito = true;

@@ -51,21 +51,21 @@ namespace eSFAApi
                     {
                         // The percentage is rounded to two places before "P" formatting, so 3 of 7
                         // gives 0.43, shown as 43.00 % in the server culture.
-                        dynamic jsonDinamico1 = new JObject();
+                        dynamic jsonRazon = new JObject();
 
                         // Reason ID
-                        jsonDinamico1.IdRazon = razon.REASON_ID;
+                        jsonRazon.IdRazon = razon.REASON_ID;
 
                         // Descripcion de la razon
-                        jsonDinamico1.Descripcion = razon.DESCRIPTION;
+                        jsonRazon.Descripcion = razon.DESCRIPTION;
 
                         // Cantidad sin ventas en es descpripcion
-                        jsonDinamico1.Cantidad = razon.COUNT;
+                        jsonRazon.Cantidad = razon.COUNT;
 
                         // Porcentaje de la descripcion, respecto al total de las descripciones
-                        jsonDinamico1.Porcentaje = Math.Round(Convert.ToDecimal(razon.COUNT) / listaRazones.Sum(x => x.COUNT), 2).ToString("P");
+                        jsonRazon.Porcentaje = Math.Round(Convert.ToDecimal(razon.COUNT) / listaRazones.Sum(x => x.COUNT), 2).ToString("P");
 
-                        jsonArray.Add(jsonDinamico1);
+                        jsonArray.Add(jsonRazon);
                     }
 
                     jsonDinamico.RazonesDeNoVenta = jsonArray;

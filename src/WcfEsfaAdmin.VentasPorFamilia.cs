@@ -50,13 +50,13 @@ namespace eSFAApi
 
                     foreach (var family in productsSales)
                     {
-                        dynamic prodct = new JObject();
+                        dynamic familia = new JObject();
 
-                        prodct.IdFamilia = family.FAMILY_ID;
-                        prodct.Descripcion = family.DESCRIPTION;
+                        familia.IdFamilia = family.FAMILY_ID;
+                        familia.Descripcion = family.DESCRIPTION;
                         
-                        prodct.SumaVentas = family.LINE_TOTAL;
-                        arrayProducts.Add(prodct);
+                        familia.SumaVentas = family.LINE_TOTAL;
+                        arrayProducts.Add(familia);
                     }
 
                     result.ArticulosVentasFacturas = arrayProducts;

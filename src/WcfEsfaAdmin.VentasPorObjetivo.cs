@@ -43,11 +43,11 @@ namespace eSFAApi
                     // a sale line that month, so each goal counts in the totals below.
                     query = "SELECT tsg.RUTA, tsg.FAMILIA, tsg.SKU, tsg.SKUD DESCRIPCION, tsg.VENTA, tsg.OBJETIVO FROM " + "(SELECT * FROM T_SALE_GOAL_X_SKU tsg WHERE tsg.ruta = {0} AND tsg.[year] = {1} AND tsg.[MONTH] = {2}) tsg LEFT JOIN " + "(select ti.ITEM_CODE, SUM(ti.LINE_TOTAL) VENTA from t_kpi_sales_row ti JOIN t_kpi_sales tks ON ti.DOC_ENTRY = tks.DOC_ENTRY " + "where tks.slp_code = {0} and YEAR(tks.doc_date) = {1} AND MONTH(tks.doc_date) = {2} " + "group by ti.ITEM_CODE) tks ON tsg.SKU = tks.ITEM_CODE";
                     
-                    IEnumerable<SaleGoalSku> dist = context.Database.SqlQuery<SaleGoalSku>(query, routeId, split[0], split[1]);
-                    // SqlQuery is deferred, so each Any() and each later enumeration of dist,
+                    IEnumerable<SaleGoalSku> metas = context.Database.SqlQuery<SaleGoalSku>(query, routeId, split[0], split[1]);
+                    // SqlQuery is deferred, so each Any() and each later enumeration of metas,
                     // parametros and grupoProductos runs its query again against the open context.
                     // Every use must stay inside this using block.
-                    if (dist == null || !dist.Any() || parametros == null || !parametros.Any() || grupoProductos == null || !grupoProductos.Any())
+                    if (metas == null || !metas.Any() || parametros == null || !parametros.Any() || grupoProductos == null || !grupoProductos.Any())
                         throw new Exception("No hay informacion el dia de hoy para esta ruta");
                     int result;
                     // A missing ITEM row or a non-numeric VALUE gives 0, and the check below
@@ -59,7 +59,7 @@ namespace eSFAApi
                     // factorTA is only checked and echoed back. It never enters any calculation.
                     if (diasEfectivos == 0 || diasProgramados == 0 || factorTA == 0)
                         throw new Exception("No hay parametros globales para calcular indicadores");
-                    SaleGoalSku[] dataInnovacion = dist.Where(x => grupoProductos.Any(y => y.TYPE.Equals("INNOVACION") && y.SKU.Equals(x.SKU))).Select(delegate (SaleGoalSku x)
+                    SaleGoalSku[] dataInnovacion = metas.Where(x => grupoProductos.Any(y => y.TYPE.Equals("INNOVACION") && y.SKU.Equals(x.SKU))).Select(delegate (SaleGoalSku x)
                     {
                         SaleGoalSku saleGoalSku = new SaleGoalSku();
                         saleGoalSku.SKU = x.SKU;
@@ -75,7 +75,7 @@ namespace eSFAApi
                         saleGoalSku.PROYECCION = (diasEfectivos != 0 && diasProgramados != 0) ? saleGoalSku.AVANCE / ((decimal)diasEfectivos / diasProgramados) : 0M;
                         return saleGoalSku;
                     }).ToArray();
-                    SaleGoalSku[] dataTop = dist.Where(x => grupoProductos.Any(y => y.TYPE.Equals("TOP") && y.SKU.Equals(x.SKU))).Select(delegate (SaleGoalSku x)
+                    SaleGoalSku[] dataTop = metas.Where(x => grupoProductos.Any(y => y.TYPE.Equals("TOP") && y.SKU.Equals(x.SKU))).Select(delegate (SaleGoalSku x)
                     {
                         SaleGoalSku saleGoalSku = new SaleGoalSku();
                         saleGoalSku.SKU = x.SKU;
@@ -87,7 +87,7 @@ namespace eSFAApi
                         return saleGoalSku;
                     }).ToArray();
                     // Family totals sum every goal row of the family, SKUs with no sales included.
-                    SaleGoalSku[] dataCategorias = dist.GroupBy(x => x.FAMILIA).Select(x => new SaleGoalSku
+                    SaleGoalSku[] dataCategorias = metas.GroupBy(x => x.FAMILIA).Select(x => new SaleGoalSku
                     {
                         FAMILIA = x.Key,
                         VENTA = x.Sum(y => y.VENTA),
@@ -99,9 +99,9 @@ namespace eSFAApi
                         return sku;
                     }).ToArray();
                     // The query filters on one route, so this grouping yields at most one group.
-                    // FirstOrDefault gives null only when dist is empty, and dist was already
+                    // FirstOrDefault gives null only when metas is empty, and metas was already
                     // checked to be non-empty.
-                    SaleGoalSku rd = dist.GroupBy(x => x.RUTA).Select(x => new SaleGoalSku
+                    SaleGoalSku totalRuta = metas.GroupBy(x => x.RUTA).Select(x => new SaleGoalSku
                     {
                         VENTA = x.Sum(y => y.VENTA),
                         OBJETIVO = x.Sum(y => y.OBJETIVO)
@@ -179,10 +179,10 @@ namespace eSFAApi
                     resultado.FactorTA = factorTA.ToString();
                     // The route totals are written as raw decimals, not "F" strings like the item
                     // fields.
-                    resultado.Venta = rd != null ? rd.VENTA : null;
-                    resultado.Objetivo = rd != null ? rd.OBJETIVO : null;
-                    resultado.Avance = rd != null ? rd.AVANCE : null;
-                    resultado.Proyeccion = rd != null ? rd.PROYECCION : null;
+                    resultado.Venta = totalRuta != null ? totalRuta.VENTA : null;
+                    resultado.Objetivo = totalRuta != null ? totalRuta.OBJETIVO : null;
+                    resultado.Avance = totalRuta != null ? totalRuta.AVANCE : null;
+                    resultado.Proyeccion = totalRuta != null ? totalRuta.PROYECCION : null;
                     resultado.Familia = categorias;
                     resultado.Innovacion = innovaciones;
                     resultado.Top = top;

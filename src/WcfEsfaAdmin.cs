@@ -26,17 +26,17 @@ namespace eSFAApi
                     var respRutas = ds.T_ROUTE.Where(x => !string.IsNullOrEmpty(x.SUPERVISOR) && x.SUPERVISOR.Equals(user));
                     foreach (var item in respRutas)
                     {
-                        dynamic x = new Newtonsoft.Json.Linq.JObject();
+                        dynamic jsonObject = new Newtonsoft.Json.Linq.JObject();
 
-                        x.RouteId = item.ROUTE_ID;
-                        x.Description = item.DESCRIPTION;
-                        x.SaleEmployeeId = item.SALE_EMPLOYEE_ID;
-                        x.WarehouseId = item.WAREHOUSE_ID;
-                        x.DiscountCode = item.DISCOUNT_CODE;
-                        x.Name = item.NAME;
-                        x.PathImagen = "Rutas.png";
+                        jsonObject.RouteId = item.ROUTE_ID;
+                        jsonObject.Description = item.DESCRIPTION;
+                        jsonObject.SaleEmployeeId = item.SALE_EMPLOYEE_ID;
+                        jsonObject.WarehouseId = item.WAREHOUSE_ID;
+                        jsonObject.DiscountCode = item.DISCOUNT_CODE;
+                        jsonObject.Name = item.NAME;
+                        jsonObject.PathImagen = "Rutas.png";
                     
-                        lRutas.Add(x);
+                        lRutas.Add(jsonObject);
                     }
 
                     return Newtonsoft.Json.JsonConvert.SerializeObject(lRutas, Newtonsoft.Json.Formatting.None);

@@ -72,10 +72,10 @@ namespace eSFAApi
             {
                 // `fecha` is expected as year-month-day separated by '-'. Fewer than three parts,
                 // or non-numeric parts, throw and end up in the catch below.
-                string[] format = fecha.Split('-');
+                string[] fechas = fecha.Split('-');
                 // DayOfWeek runs from Sunday = 0 to Saturday = 6, and this number is matched
                 // against DAY_ in the route plan.
-                int diaSemana = (int)new DateTime(Convert.ToInt16(format[0]), Convert.ToInt16(format[1]), Convert.ToInt16(format[2])).DayOfWeek;
+                int diaSemana = (int)new DateTime(Convert.ToInt16(fechas[0]), Convert.ToInt16(fechas[1]), Convert.ToInt16(fechas[2])).DayOfWeek;
                 // Only plan rows with WEEK_ = 1 are ever matched.
                 int semana = 1;
 
@@ -97,7 +97,7 @@ namespace eSFAApi
                     // route and date strings go in as parameters.
                     DbRawSqlQuery<KpiGeoposition> colPoints = context.Database.SqlQuery<KpiGeoposition>(sql,
                         new SqlParameter("@idRuta", (object)idRuta ?? DBNull.Value),
-                        new SqlParameter("@fecha", format[0] + format[1].PadLeft(2, '0') + format[2].PadLeft(2, '0')));
+                        new SqlParameter("@fecha", fechas[0] + fechas[1].PadLeft(2, '0') + fechas[2].PadLeft(2, '0')));
                     JArray json = new JArray();
 
                     foreach (KpiGeoposition item in colPoints)
@@ -141,7 +141,7 @@ namespace eSFAApi
                 {
                     // Passwords are compared in their encrypted form, so both checks depend on
                     // Cifrar producing the same output as when the password was stored.
-                    var itCanUser = context.Database
+                    var usuario = context.Database
                                      .SqlQuery<T_USER>("SELECT * FROM T_USER tu WHERE tu.USER_ID = @user AND tu.USER_TYPE = 'H' AND tu.PASSWORD = @pass",
                                                        new SqlParameter("@user", (object)resultado.User ?? DBNull.Value),
                                                        new SqlParameter("@pass", (object)criptografia.Cifrar(resultado.Pass) ?? DBNull.Value))
@@ -149,7 +149,7 @@ namespace eSFAApi
 
                     // A handheld ('H') user with a matching password is accepted at once, without
                     // the directory or privilege checks below.
-                    if (itCanUser != null)
+                    if (usuario != null)
                     {
                         responseWS.Exito = true;
                         return JsonConvert.SerializeObject(responseWS);
@@ -169,13 +169,13 @@ namespace eSFAApi
                         }
                     }
 
-                    itCanUser = context.Database
+                    usuario = context.Database
                                      .SqlQuery<T_USER>("SELECT * FROM T_USER tu WHERE tu.USER_ID = @user AND tu.USER_TYPE = 'D' AND tu.PASSWORD = @pass",
                                                        new SqlParameter("@user", (object)resultado.User ?? DBNull.Value),
                                                        new SqlParameter("@pass", (object)criptografia.Cifrar(resultado.Pass) ?? DBNull.Value))
                                      .FirstOrDefault();
 
-                    if (itCanUser == null)
+                    if (usuario == null)
                     {
                         responseWS.Exito = false;
                         return JsonConvert.SerializeObject(responseWS);
@@ -184,13 +184,13 @@ namespace eSFAApi
                     // Desktop users also need a role holding a privilege whose id starts with
                     // 'itm_mer_pro'. Several matching roles are fine because only the first row is
                     // read.
-                    itCanUser = context.Database
+                    usuario = context.Database
                                      .SqlQuery<T_USER>("SELECT tu.* FROM T_USER tu JOIN T_USER_X_T_SYSTEM_COMPANY tuxtsc ON tu.USER_ID = tuxtsc.USER_ID JOIN T_PRIV_X_ROLE tpxr ON tpxr.ROLE_ID = tuxtsc.ROLE_ID " +
                                                     "WHERE tu.USER_ID = @user AND tu.USER_TYPE = 'D' and tpxr.PRIVILEGE_ID like 'itm_mer_pro%'",
                                                        new SqlParameter("@user", (object)resultado.User ?? DBNull.Value))
                                      .FirstOrDefault();
 
-                    if (itCanUser == null)
+                    if (usuario == null)
                     {
                         responseWS.Exito = false;
                         return JsonConvert.SerializeObject(responseWS);

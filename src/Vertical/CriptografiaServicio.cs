@@ -85,12 +85,12 @@ namespace eSFAApi.Vertical
             {
                 Org.BouncyCastle.Crypto.Engines.DesEngine engine = new Org.BouncyCastle.Crypto.Engines.DesEngine();
 
-                Byte[] inputBytes = System.Text.Encoding.UTF8.GetBytes(Key.Substring(0, 8));
+                Byte[] keyBytes = System.Text.Encoding.UTF8.GetBytes(Key.Substring(0, 8));
                 byte[] plainBytes = System.Text.Encoding.UTF8.GetBytes(textoPlano);
 
                 // Crear instancia de CBC para cifrar
                 Org.BouncyCastle.Crypto.Paddings.PaddedBufferedBlockCipher pbbc = new Org.BouncyCastle.Crypto.Paddings.PaddedBufferedBlockCipher(new Org.BouncyCastle.Crypto.Modes.CbcBlockCipher(engine));
-                pbbc.Init(true, new Org.BouncyCastle.Crypto.Parameters.ParametersWithIV(new Org.BouncyCastle.Crypto.Parameters.KeyParameter(inputBytes), Ivector));
+                pbbc.Init(true, new Org.BouncyCastle.Crypto.Parameters.ParametersWithIV(new Org.BouncyCastle.Crypto.Parameters.KeyParameter(keyBytes), Ivector));
 
                 // Vector para guardar el mensaje cifrado
                 byte[] bytesConvertidos = new byte[pbbc.GetOutputSize(plainBytes.Length)];
