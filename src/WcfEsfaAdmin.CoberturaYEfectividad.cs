@@ -29,7 +29,7 @@ namespace eSFAApi
                     DateTime dtFecha = new DateTime(Int32.Parse(sFecha[0]), Int32.Parse(sFecha[1]), Int32.Parse(sFecha[2]));
 
                     List<T_KEY_PERFORMANCE_INDICATORS> indicadores = db.T_KEY_PERFORMANCE_INDICATORS
-                        .Where(x => DbFunctions.TruncateTime(x.curr_date) == DbFunctions.TruncateTime((DateTime?)dtFecha) &&
+                        .Where(x => DbFunctions.TruncateTime(x.curr_date) == DbFunctions.TruncateTime(dtFecha) &&
                                     x.route_id.Equals(routeId))
                         .OrderBy(x => x.curr_date).ToList();
 
@@ -59,7 +59,7 @@ namespace eSFAApi
 
                     // With 40 planned customers and coverage 0.25, this gives 10 visits. Coverage
                     // with no value throws here.
-                    jResult.VisitasRealizadas = Convert.ToInt32(Math.Round(Convert.ToDecimal(numClientes) * indicador.coverage.Value, 0));
+                    jResult.VisitasRealizadas = Convert.ToInt32(Math.Round(numClientes * indicador.coverage.Value, 0));
                     jResult.ClientesXRuta = numClientes;
                     jResult.Coverage = indicador.coverage;
                     jResult.Effectiveness = indicador.effectiveness;
@@ -71,7 +71,7 @@ namespace eSFAApi
                         // This is the average gap between consecutive indicator rows. For example,
                         // 4 rows spanning 90 minutes give 30 minutes per visit. At least two rows
                         // are required, which keeps the divisor above zero.
-                        double tiempoTrans = Convert.ToDouble(tiempo.Value.TotalMinutes) / (indicadores.Count - 1);
+                        double tiempoTrans = tiempo.Value.TotalMinutes / (indicadores.Count - 1);
                         jResult.TiempoXVisita = tiempoTrans;
                         // The pending visits are multiplied by the average gap, and the result is
                         // added to the last row's time. For example, (40 - 10) × 30 = 900 minutes.

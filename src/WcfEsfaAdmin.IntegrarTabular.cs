@@ -7,7 +7,6 @@ using System.Device.Location;
 using Cytenor.Esfa.Modelo.Entidades;
 using System.ServiceModel.Channels;
 using Cytenor.Esfa.Modelo.Entidades.DTO;
-using String = System.String;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Xml;

@@ -62,7 +62,7 @@ namespace eSFAApi
                     {
                         foreach (var kpih in content.KpiH)
                         {
-                            context.t_kpi_sales.Add(new Cytenor.Esfa.Modelo.Entidades.t_kpi_sales
+                            context.t_kpi_sales.Add(new t_kpi_sales
                             {
                                 DOC_ENTRY = string.Format("{0:####}_{1}_{2:####}", kpih.DocEntry, kpih.Series, kpih.DocNum),
                                 SYSTEM_COMPANY_ID = kpih.SystemCompanyId,
@@ -87,7 +87,7 @@ namespace eSFAApi
                             // Rows are matched to a header by the raw DocEntry alone, and each row
                             // takes that header's composite key. KpiR must be present whenever
                             // KpiH is, because a null KpiR throws and rolls back the whole upload.
-                            context.t_kpi_sales_row.AddRange(content.KpiR.Where(x => x.DocEntry == kpih.DocEntry).Select(x => new Cytenor.Esfa.Modelo.Entidades.t_kpi_sales_row
+                            context.t_kpi_sales_row.AddRange(content.KpiR.Where(x => x.DocEntry == kpih.DocEntry).Select(x => new t_kpi_sales_row
                             {
                                 DOC_ENTRY = string.Format("{0:####}_{1}_{2:####}", kpih.DocEntry, kpih.Series, kpih.DocNum),
                                 DOC_TYPE = x.DocType,
@@ -125,7 +125,7 @@ namespace eSFAApi
                     {
                         // Only the first item's shipment and route pair is cleared, and every item
                         // in KpiO is inserted after that.
-                        context.Database.ExecuteSqlCommand("delete from T_SHIPMENT_PRIORITY where EMBARQUE = {0} and RUTA = {1}", (object)content.KpiO.First().embarque ?? string.Empty, (object)content.KpiO.First().ruta ?? string.Empty);
+                        context.Database.ExecuteSqlCommand("delete from T_SHIPMENT_PRIORITY where EMBARQUE = {0} and RUTA = {1}", content.KpiO.First().embarque ?? string.Empty, content.KpiO.First().ruta ?? string.Empty);
                         context.T_SHIPMENT_PRIORITY.AddRange(content.KpiO.Select(x => new T_SHIPMENT_PRIORITY()
                         {
                             CLIENTE = x.cliente,

@@ -37,7 +37,7 @@ namespace eSFAApi
             try {
 
                 JArray root = new JArray();
-                dynamic jObj = new JObject();
+                dynamic jObj;
 
 
                 // Each entry needs a fresh JObject: JArray.Add keeps the instance it is given, so

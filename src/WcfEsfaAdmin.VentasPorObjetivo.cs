@@ -30,9 +30,7 @@ namespace eSFAApi
                 // Only the first two parts are used, so "2024-03-15" also works. With no '-',
                 // split[1] throws IndexOutOfRangeException, which ends up as Exito false with that
                 // message.
-                string[] split = fecha.Split(new Char[] {
-                    '-'
-                });
+                string[] split = fecha.Split('-');
                 using (eSFAEntities context = new eSFAEntities())
                 {
                     string query = "select * from T_SALE_GOAL_X_SKU_PARAM where [year] = {0} AND [MONTH] = {1}";
@@ -126,10 +124,7 @@ namespace eSFAApi
                         if (dato.OBJETIVO == 0M)
                             avance = "0";
                         else
-                        {
-                            decimal? cociente = dato.VENTA / dato.OBJETIVO;
-                            avance = cociente.HasValue ? cociente.Value.ToString("F") : null;
-                        }
+                            avance = (dato.VENTA / dato.OBJETIVO)?.ToString("F");
                         item.Avance = avance;
                         // Proyeccion is written as a raw decimal, while Venta, Objetivo and Avance
                         // are written as "F" strings. Avance is also recomputed here rather than
@@ -148,10 +143,7 @@ namespace eSFAApi
                         if (dato.OBJETIVO == 0M)
                             avance = "0";
                         else
-                        {
-                            decimal? cociente = dato.VENTA / dato.OBJETIVO;
-                            avance = cociente.HasValue ? cociente.Value.ToString("F") : null;
-                        }
+                            avance = (dato.VENTA / dato.OBJETIVO)?.ToString("F");
                         item.Avance = avance;
                         item.Proyeccion = dato.PROYECCION;
                         top.Add(item);
@@ -166,10 +158,7 @@ namespace eSFAApi
                         if (dato.OBJETIVO == 0M)
                             avance = "0";
                         else
-                        {
-                            decimal? cociente = dato.VENTA / dato.OBJETIVO;
-                            avance = cociente.HasValue ? cociente.Value.ToString("F") : null;
-                        }
+                            avance = (dato.VENTA / dato.OBJETIVO)?.ToString("F");
                         item.Avance = avance;
                         item.Proyeccion = dato.PROYECCION;
                         categorias.Add(item);

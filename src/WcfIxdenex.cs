@@ -203,14 +203,11 @@ namespace eSFAApi
             }
             catch (Exception e)
             {
-                {
-                    // Unlike the other methods, errors here still return JSON, with Exito false
-                    // and the message in Mensaje.
-                    responseWS.Exito = false;
-                    responseWS.Mensaje = e.Message;
-                    return JsonConvert.SerializeObject(responseWS);
-                }
-
+                // Unlike the other methods, errors here still return JSON, with Exito false
+                // and the message in Mensaje.
+                responseWS.Exito = false;
+                responseWS.Mensaje = e.Message;
+                return JsonConvert.SerializeObject(responseWS);
             }
         }
     }

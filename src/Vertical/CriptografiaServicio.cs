@@ -99,8 +99,7 @@ namespace eSFAApi.Vertical
                 int longitud = pbbc.ProcessBytes(plainBytes, 0, plainBytes.Length, bytesConvertidos, 0);
                 pbbc.DoFinal(bytesConvertidos, longitud);
 
-                string cadenaCifrada = Convert.ToBase64String(bytesConvertidos);
-                return cadenaCifrada;
+                return Convert.ToBase64String(bytesConvertidos);
 
             }
             catch (Exception ex)
